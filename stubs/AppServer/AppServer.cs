@@ -9,7 +9,8 @@ using KNmPlcecBD.ServiceReference;
 
 namespace AppServer
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    // Mono hands a FaultException's text to the client only with exception detail included.
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class AppServerService : IKNmPlcecWCF
     {
         // Kept by the server for every session: each provider's packet, and its last command's params.
