@@ -1,25 +1,32 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using AppServer;
 using KNmPlcecBD;
 using Xunit;
 
-// Every test goes through KNmPlcec as its COM caller does, against the stand-in server on loopback.
+// Every test goes through KNmPlcec as its COM caller does, against a stand-in server process of its
+// own on loopback: Mono's listener can't be restarted within one process, and now and then leaves a
+// later connection to the same process unanswered.
 public class KNmPlcecTests : IDisposable
 {
     const string Inactivity = "El tiempo de inactividad ha sido superado";
     static readonly int Port = FreePort();
-    static ServiceHost host = AppServerService.Start(Port);
+    Process host = StartServer();
     readonly KNmPlcec server = new KNmPlcec();
     object data, owner;
     string error;
 
     public KNmPlcecTests() { server.Set_Appserver("localhost", Port.ToString()); }
 
-    public void Dispose() { server.Dispose(); }
+    public void Dispose()
+    {
+        server.Dispose();
+        StopServer();
+    }
 
     static int FreePort()
     {
@@ -33,13 +40,28 @@ public class KNmPlcecTests : IDisposable
     void Login()
     {
         Assert.Equal(0, server.ProgramLogin(new object[] { "ana", "secret" }, out data, out error));
+        Assert.Equal("", error);
         server.AsignaEmpresa(new object[] { "01" });
     }
 
-    static void RestartServer()
+    static Process StartServer()
     {
-        host.Abort();
-        host = AppServerService.Start(Port);
+        var process = Process.Start(new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AppServer.exe") + " " + Port)
+            { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
+        process.StandardOutput.ReadLine(); // printed once it listens
+        return process;
+    }
+
+    void StopServer()
+    {
+        host.Kill();
+        host.WaitForExit();
+    }
+
+    void RestartServer()
+    {
+        StopServer();
+        host = StartServer();
     }
 
     [Fact]
@@ -55,13 +77,13 @@ public class KNmPlcecTests : IDisposable
     public void LoginOnALostConnectionReturnsZeroWithTheTransportText()
     {
         Login();
-        host.Abort();
+        StopServer();
         try
         {
             Assert.Equal(0, server.ProgramLogin(new object[] { "ana", "secret" }, out data, out error));
             Assert.False(string.IsNullOrEmpty(error));
         }
-        finally { host = AppServerService.Start(Port); }
+        finally { host = StartServer(); }
     }
 
     [Fact]
@@ -142,12 +164,13 @@ public class KNmPlcecTests : IDisposable
     {
         Login();
         int errors, recs;
-        server.AS_ApplyUpdates("Stock", "items", -1, out errors, ref owner);
         RestartServer();
         Assert.Equal(DBNull.Value, server.AS_ApplyUpdates("Stock", "items", -1, out errors, ref owner));
         RestartServer();
         object parameters = DBNull.Value;
-        Assert.Equal("items", server.AS_GetRecords("Stock", -1, out recs, 0, "", ref parameters, ref owner));
+        // The new server keeps nothing yet; its fault reaches the caller raw from the retry.
+        Assert.Equal("Provider Stock has nothing kept",
+            Assert.ThrowsAny<FaultException>(() => server.AS_GetRecords("Stock", -1, out recs, 0, "", ref parameters, ref owner)).Message);
         RestartServer();
         Assert.Equal(0, server.EjecutarSQL(new object[] { "SELECT 2" }, out data, out error));
         RestartServer();
