@@ -20,18 +20,12 @@ namespace AppServer
         string user;
         string company = "";
 
-        public static ServiceHost Start(int port)
+        static void Main(string[] args)
         {
             var host = new ServiceHost(typeof(AppServerService));
             host.AddServiceEndpoint(typeof(IKNmPlcecWCF), new NetTcpBinding(SecurityMode.None),
-                "net.tcp://localhost:" + port + "/IKNmPlcecWCF");
+                "net.tcp://localhost:" + args[0] + "/IKNmPlcecWCF");
             host.Open();
-            return host;
-        }
-
-        static void Main(string[] args)
-        {
-            ServiceHost host = Start(int.Parse(args[0]));
             Console.WriteLine("Stand-in app server listening on port " + args[0]);
             while (Console.ReadLine() != null) { }
             host.Close();
