@@ -68,9 +68,9 @@ namespace KNmPlcecBD
         #region IAppServer Members
 
         /// <summary>
-        /// A communication failure or timeout triggers one reconnect and one retry. An exception
-        /// thrown by the retry is not caught by the sibling handlers, so it reaches COM as a raw
-        /// exception.
+        /// A communication failure triggers one reconnect and one retry. An exception thrown by the
+        /// retry is not caught by the sibling handlers, so it reaches COM as a raw exception. A
+        /// timeout reconnects without a retry, as the server may already have applied the delta.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -92,11 +92,9 @@ namespace KNmPlcecBD
             if (R == null) return DBNull.Value;
             return R;
             }
-            catch (TimeoutException)
+            catch (TimeoutException E)
             {InicializaServer();
-            object R = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-            if (R == null) return DBNull.Value;
-            return R;
+            throw new COMException(E.GetType().FullName + Message);
             }
             catch (Exception E)
             {
@@ -475,8 +473,9 @@ namespace KNmPlcecBD
         }
 
         /// <summary>
-        /// Like AS_ApplyUpdates, this reconnects and retries once on a communication failure or
-        /// timeout. A failure in the retry is not wrapped in a COMException.
+        /// Like AS_ApplyUpdates, this reconnects and retries once on a communication failure, and
+        /// reconnects without a retry on a timeout, as the server may already have run the statement.
+        /// A failure in the retry is not wrapped in a COMException.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -504,15 +503,10 @@ namespace KNmPlcecBD
                 pDataOUT = mydataout;
                 return RC;
             }
-            catch (TimeoutException)
+            catch (TimeoutException E)
             {
                 InicializaServer();
-                object[] myParams = (object[])pDataIN;
-                object[] mydataout;
-                int RC;
-                RC = com.EjecutarSQL(myParams, out mydataout, out pStError);
-                pDataOUT = mydataout;
-                return RC;
+                throw new COMException(E.GetType().FullName + Message);
             }
        
             

@@ -165,13 +165,17 @@ public class KNmPlcecTests : IDisposable
         Login();
         int errors, recs;
         RestartServer();
-        Assert.Equal(DBNull.Value, server.AS_ApplyUpdates("Stock", "items", -1, out errors, ref owner));
-        RestartServer();
+        // Mono reports the lost session as a timeout: the update is not sent again.
+        Assert.Contains(Inactivity, Assert.Throws<COMException>(() => server.AS_ApplyUpdates("Stock", "items", -1, out errors, ref owner)).Message);
         object parameters = DBNull.Value;
+        Assert.Equal("Provider Stock has nothing kept",
+            Assert.Throws<COMException>(() => server.AS_GetRecords("Stock", -1, out recs, 0, "", ref parameters, ref owner)).Message);
+        RestartServer();
         // The new server keeps nothing yet; its fault reaches the caller raw from the retry.
         Assert.Equal("Provider Stock has nothing kept",
             Assert.ThrowsAny<FaultException>(() => server.AS_GetRecords("Stock", -1, out recs, 0, "", ref parameters, ref owner)).Message);
         RestartServer();
+        Assert.Contains(Inactivity, Assert.Throws<COMException>(() => server.EjecutarSQL(new object[] { "SELECT 2" }, out data, out error)).Message);
         Assert.Equal(0, server.EjecutarSQL(new object[] { "SELECT 2" }, out data, out error));
         RestartServer();
         Assert.Contains(Inactivity, Assert.Throws<COMException>(() => server.Generic(DBNull.Value, out data)).Message);
