@@ -58,8 +58,8 @@ namespace KNmPlcecBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // A new channel replaces the old one without closing it. Any faulted channel is simply
-            // dropped.
+            // A new channel replaces the old one, which is aborted, faulted or not.
+            if (com != null) ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmPlcecWCF>(valueA, valueB).Channel;
         }
 
@@ -516,7 +516,7 @@ namespace KNmPlcecBD
 
         /// <summary>
         /// A faulted channel cannot be closed, so it is aborted. Close on an open channel may
-        /// itself throw on a network error.
+        /// itself throw on a network error; the channel is then aborted and the error passed on.
         /// </summary>
         public void Dispose()
         {
@@ -531,7 +531,8 @@ namespace KNmPlcecBD
                 else
                 {
 
-                    ((IClientChannel)com).Close();
+                    try { ((IClientChannel)com).Close(); }
+                    catch (Exception) { ((IClientChannel)com).Abort(); throw; }
                 }
             }
 
