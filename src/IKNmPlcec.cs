@@ -11,7 +11,7 @@ namespace KNmPlcecBD
     [Guid("BBE8E62D-9C73-4D30-A26F-3FF24B7DD646")]
     public interface IKNmPlcec
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 

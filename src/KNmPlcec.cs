@@ -23,8 +23,8 @@ namespace KNmPlcecBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
        
         
         /// <summary>
@@ -46,7 +46,7 @@ namespace KNmPlcecBD
         /// </summary>
         void InicializaServer()
         {
-            Set_Appserver(g_valueA,g_valueB);
+            Set_Appserver(g_host,g_port);
             // ProgramLogin returns 0 on a lost connection, so a failed reconnect is not caught
             // here. Only a service result of 1 throws.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -54,13 +54,13 @@ namespace KNmPlcecBD
         }
         #region IKNmPlcec Members
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // A new channel replaces the old one, which is aborted, faulted or not.
             if (com != null) ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IKNmPlcecWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmPlcecWCF>(host, port).Channel;
         }
 
         #endregion
