@@ -421,9 +421,7 @@ namespace KNmPlcecBD
             try 
             {
                 object[] myParams = (object[])pDataIN;
-                int RC;
-                RC= com.GenerarRMT(myParams);
-                return RC;
+                return com.GenerarRMT(myParams);
             }
             catch (FaultException E)
             {
